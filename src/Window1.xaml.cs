@@ -141,8 +141,9 @@ namespace DownloadsCrawler
             TextBoxSearch.Text = "";
             ListBoxResults.Visibility = Visibility.Hidden;
             LabelInfoProgress.Visibility = Visibility.Hidden;
-            // Sets the value directly; an animation still running on Value would keep overriding
-            // it.
+            // The animation that worker_ProgressChanged left on Value holds its end value over a
+            // local one, so it is removed before the value is set.
+            ProgressBarStatus.BeginAnimation(ProgressBar.ValueProperty, null);
             ProgressBarStatus.Value = 1;
         }
 
