@@ -116,7 +116,7 @@ namespace DownloadsCrawler
                    "http://thepiratebay.org",
                    "<a href=\"/torrent/.*?\">",
                    "(<a href=\"/torrent/.*?\">)|(</a>)",
-                   "piratebay.com",
+                   "thepiratebay.org",
                    1);
         }
 
