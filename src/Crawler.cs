@@ -76,7 +76,7 @@ namespace DownloadsCrawler
             // Group 1 of the seed and leech patterns holds the number; the urlStr prefix turns the
             // relative href into an absolute link.
             Search("<a href=\"/torrent/.*?>(.+?)</a>", 
-                   urls[0] + Query, 
+                   urls[0] + Uri.EscapeDataString(Query), 
                    "<font color=\"#32CD32\" style=\"font-weight: bold;\">(.*?)</font>",
                    "<font color=\"#00CED1\" style=\"font-weight: bold;\">(.*?)</font>",
                    "http://btjunkie.org",
@@ -94,7 +94,7 @@ namespace DownloadsCrawler
             // The href here is already absolute, so the URL prefix is empty and the link is used
             // as found.
             Search("<dt class=\"t\"><a href=\"http://fenopy.com/torrent/.*?>(.+?)</a>",
-                   urls[1] + Query,
+                   urls[1] + Uri.EscapeDataString(Query),
                    "<dt class=\"u\">(.*?)</dt>",
                    "<dt class=\"d\">(.*?)</dt>",
                    "",
@@ -110,7 +110,7 @@ namespace DownloadsCrawler
         public void SearchPiratebay()
         {
             Search("<a href=\"/torrent/.*?>(.+?)</a>",
-                   urls[2] + Query,
+                   urls[2] + Uri.EscapeDataString(Query),
                    "<td align=\"right\">(.*?)</td>\n<td align=\"right\">.*?</td>\n</tr>",
                    "<td align=\"right\">.*?</td>\n<td align=\"right\">.*?</td>\n<td align=\"right\">(.*?)</td>\n</tr>",
                    "http://thepiratebay.org",
@@ -129,7 +129,7 @@ namespace DownloadsCrawler
             // rows showing "---" match the other alternative, leave group 2 empty and fail
             // parsing, so they are dropped.
             Search("<a href=\"/tor/.*?>(.+?)</a>",
-                   urls[3] + Query,
+                   urls[3] + Uri.EscapeDataString(Query),
                    "(B</td><td align=\"right\"><span class=\".*?\">(.*?)</span>)|(B</td><td align=\"right\">---</td>)",
                    "(<span class=\"b\">(.*?)</span>)|(</td><td align=\"right\">---</td></tr>)",
                    "http://www.mininova.org",
@@ -141,7 +141,7 @@ namespace DownloadsCrawler
 
         /// <summary>
         /// Results are appended to the shared list, so callers must clear it between searches.
-        /// Query is concatenated as typed, without URL encoding.
+        /// Callers escape Query before appending it to the tracker address.
         /// </summary>
         private void Search(string aHrefStr, 
                             string createRequestStr, 

@@ -45,6 +45,7 @@ namespace DownloadsCrawler
             worker.WorkerReportsProgress = true;
             worker.DoWork += new DoWorkEventHandler(worker_DoWork);
             worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged);
+            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
 
             // The connectivity check runs on Loaded rather than in the constructor so that the
             // overlay and disabled grid apply to a window that has been built.
@@ -129,6 +130,25 @@ namespace DownloadsCrawler
             dispatcher = ListBoxResults.Dispatcher;
             DisplayResultsDelegate del1 = new DisplayResultsDelegate(DisplayResults);
             dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, del1);
+        }
+
+        /// <summary>
+        /// Runs on the UI thread when the worker ends; a search that threw is reported to the
+        /// user instead of leaving the label on "Please wait..."
+        /// </summary>
+        /// <param name="sender">Default argument</param>
+        /// <param name="e">Default argument</param>
+        void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                LabelInfoProgress.Content = "Failed!";
+                ProgressBarStatus.BeginAnimation(ProgressBar.ValueProperty, null);
+                MessageBox.Show(e.Error.Message,
+                                "Search failed",
+                                MessageBoxButton.OK,
+                                MessageBoxImage.Error);
+            }
         }
 
         /// <summary>
