@@ -104,8 +104,8 @@ namespace DownloadsCrawler
             // DoWork runs on a pool thread, so every control change must go through the UI
             // dispatcher; Invoke blocks until the change is done.
             dispatcher = LabelInfoProgress.Dispatcher;
-            ShowLabelDelegate del = new ShowLabelDelegate(ShowLabel);
-            dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, del);
+            ShowLabelDelegate showLabel = new ShowLabelDelegate(ShowLabel);
+            dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, showLabel);
 
             // The trackers are queried one after another, and progress rises by a quarter after
             // each; sorting happens before reaching 100.
@@ -128,8 +128,8 @@ namespace DownloadsCrawler
             // Results are added only after sorting, on the UI thread, because the list box cannot
             // be touched from the worker thread.
             dispatcher = ListBoxResults.Dispatcher;
-            DisplayResultsDelegate del1 = new DisplayResultsDelegate(DisplayResults);
-            dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, del1);
+            DisplayResultsDelegate displayResults = new DisplayResultsDelegate(DisplayResults);
+            dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, displayResults);
         }
 
         /// <summary>
